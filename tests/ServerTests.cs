@@ -66,7 +66,7 @@ namespace AppRole.Tests
         {
             RoleConfig rc = RoleConfigTests.New();
             string cpu = new Cpuid().getRNum();
-            Assert.NotEqual("", cpu);
+            Assert.Matches("^[0-9A-F]+$", cpu);
             Assert.Equal("0", rc.CheckSn("not a serial"));
             Assert.Equal("0", rc.CheckSn(new Jiami().Encrypt("42", "SERIALKY")));
             Assert.Equal("42", RoleConfig.Id);
