@@ -6,11 +6,8 @@ using System.Drawing;
 using Microsoft.Win32;
 
 using System.Text;
-using System.Drawing.Imaging;
 using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
-
-using AppRole;
 
 namespace AppRole
 {
