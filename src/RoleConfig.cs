@@ -13,39 +13,39 @@ namespace AppRole
 {
     public class RoleConfig
     {
-        private static RoleConfig.FreeDelegate _freeHandler;
+        private static FreeDelegate _freeHandler;
 
-        private static RoleConfig.FufeiDelegate _fufeiHandler;
+        private static FufeiDelegate _fufeiHandler;
 
         public delegate void FreeDelegate();
 
         public delegate void FufeiDelegate();
 
-        public static event RoleConfig.FreeDelegate FreeEvent
+        public static event FreeDelegate FreeEvent
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                RoleConfig._freeHandler = (RoleConfig.FreeDelegate)System.Delegate.Combine(RoleConfig._freeHandler, value);
+                _freeHandler = (FreeDelegate)Delegate.Combine(_freeHandler, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                RoleConfig._freeHandler = (RoleConfig.FreeDelegate)System.Delegate.Remove(RoleConfig._freeHandler, value);
+                _freeHandler = (FreeDelegate)Delegate.Remove(_freeHandler, value);
             }
         }
 
-        public static event RoleConfig.FufeiDelegate FufeiEvent
+        public static event FufeiDelegate FufeiEvent
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                RoleConfig._fufeiHandler = (RoleConfig.FufeiDelegate)System.Delegate.Combine(RoleConfig._fufeiHandler, value);
+                _fufeiHandler = (FufeiDelegate)Delegate.Combine(_fufeiHandler, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                RoleConfig._fufeiHandler = (RoleConfig.FufeiDelegate)System.Delegate.Remove(RoleConfig._fufeiHandler, value);
+                _fufeiHandler = (FufeiDelegate)Delegate.Remove(_fufeiHandler, value);
             }
         }
 
