@@ -491,18 +491,18 @@ namespace AppRole
         public static string GetMd5Hash(string filename)
         {
             FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            byte[] array = new byte[fileStream.Length];
-            fileStream.Read(array, 0, array.Length);
+            byte[] data = new byte[fileStream.Length];
+            fileStream.Read(data, 0, data.Length);
             fileStream.Flush();
             fileStream.Close();
-            MD5 mD = new MD5CryptoServiceProvider();
-            byte[] array2 = mD.ComputeHash(array);
+            MD5 md5 = new MD5CryptoServiceProvider();
+            byte[] hash = md5.ComputeHash(data);
             StringBuilder stringBuilder = new StringBuilder();
-            if (array2.Length > 0)
+            if (hash.Length > 0)
             {
-                for (int i = 0; i < array2.Length; i++)
+                for (int i = 0; i < hash.Length; i++)
                 {
-                    stringBuilder.Append(array2[i].ToString("x2"));
+                    stringBuilder.Append(hash[i].ToString("x2"));
                 }
             }
             return stringBuilder.ToString();
@@ -511,21 +511,21 @@ namespace AppRole
         /// 异型窗体
         /// </summary>
         /// <param name="sender">注册的控件控件类型</param>
-        /// <param name="p_1">圆角大小</param>
-        /// <param name="p_2">线宽度</param>
-        public void Type(Control sender, Int32 p_1, Double p_2)
+        /// <param name="corner">圆角大小</param>
+        /// <param name="tension">曲线张力</param>
+        public void Type(Control sender, Int32 corner, Double tension)
         {
-            System.Drawing.Drawing2D.GraphicsPath aa = new System.Drawing.Drawing2D.GraphicsPath();
-            aa.AddClosedCurve(new System.Drawing.Point[8]{            new System.Drawing.Point(0,p_1),            //左边上方点
-            new System.Drawing.Point( p_1,0),                           //上边左边点
-            new System.Drawing.Point( sender.Width-p_1,0),              //上边右边点
-            new System.Drawing.Point( sender.Width,p_1),                //右边上方点
-            new System.Drawing.Point( sender.Width,sender.Height-p_1),  //右边下方点
-            new System.Drawing.Point(sender.Width-p_1,sender.Height),   //下边右边点
-            new System.Drawing.Point(p_1,sender.Height),                //下边左边点
-            new System.Drawing.Point(0, sender.Height-p_1)		        //左边下方点
-        }, (float)p_2);
-        sender.Region = new Region(aa);
+            System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
+            path.AddClosedCurve(new System.Drawing.Point[8]{            new System.Drawing.Point(0,corner),            //左边上方点
+            new System.Drawing.Point( corner,0),                           //上边左边点
+            new System.Drawing.Point( sender.Width-corner,0),              //上边右边点
+            new System.Drawing.Point( sender.Width,corner),                //右边上方点
+            new System.Drawing.Point( sender.Width,sender.Height-corner),  //右边下方点
+            new System.Drawing.Point(sender.Width-corner,sender.Height),   //下边右边点
+            new System.Drawing.Point(corner,sender.Height),                //下边左边点
+            new System.Drawing.Point(0, sender.Height-corner)		        //左边下方点
+        }, (float)tension);
+        sender.Region = new Region(path);
     }
     }
 
