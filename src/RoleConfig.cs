@@ -462,8 +462,7 @@ namespace AppRole
             ReturnStatus = "";
             if (IsAutoLogin())
             {
-                RoleConfig rc = new RoleConfig();
-                rc.AddLog(GetAutoLogin());
+                AddLog(GetAutoLogin());
                 ReturnStatus = "1";
             }
             else
@@ -471,7 +470,7 @@ namespace AppRole
                 AppRole.Start.Istry = true;
                 Login fm = new Login();
                 fm.ShowDialog();
-                if (fm.DialogResult == System.Windows.Forms.DialogResult.OK)
+                if (fm.DialogResult == DialogResult.OK)
                 {
                     ReturnStatus = "1";
                 }
