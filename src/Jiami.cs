@@ -45,7 +45,7 @@ namespace AppRole
         {
             DES des = new DESCryptoServiceProvider();
             des.Key = Encoding.ASCII.GetBytes(key);
-            des.IV = Encoding.ASCII.GetBytes(key);
+            des.IV = des.Key;
             return des;
         }
     }
